@@ -3,11 +3,11 @@
 set -u
 cd "$(dirname "$0")/.."
 out=$(mktemp -d) && chmod 755 "$out"
-dotnet build src/CopyMaster -c Release -o "$out" -nologo -v q || exit 1
 dir=/usr/share/魔法陣
 Xvfb :77 -ac >/dev/null 2>&1 & xvfb=$!
 trap 'kill $xvfb; rm -rf "$out"' EXIT
 export DISPLAY=:77
+dotnet build src/CopyMaster -c Release -o "$out" -nologo -v q || exit 1
 passed=0 failed=0
 
 # 起動してメッセージボックスのタイトルを title に入れ、OK で閉じる
