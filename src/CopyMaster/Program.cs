@@ -16,7 +16,7 @@ namespace CopyMaster
             Application.SetCompatibleTextRenderingDefault(false);
 
             Stream stream           = null;
-            StreamReader streamRader = null;
+            StreamReader streamReader = null;
             FileStream fileStream   = null;
             StreamWriter streamWriter = null;
             string readData = string.Empty;
@@ -68,10 +68,10 @@ namespace CopyMaster
 				}
 
 				stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("CopyMaster.Master.xml");
-                streamRader = new StreamReader(stream, System.Text.Encoding.GetEncoding("utf-8"));
+                streamReader = new StreamReader(stream, System.Text.Encoding.GetEncoding("utf-8"));
                 fileStream = new FileStream(masterFile, FileMode.Create);
                 streamWriter = new StreamWriter(fileStream);
-                while ((readData = streamRader.ReadLine()) != null)
+                while ((readData = streamReader.ReadLine()) != null)
                 {
                     streamWriter.WriteLine(readData);
                 }
@@ -83,8 +83,8 @@ namespace CopyMaster
             }
             finally
             {
-                if (streamRader != null)
-                    streamRader.Close();
+                if (streamReader != null)
+                    streamReader.Close();
 
                 if (stream != null)
                     stream.Close();
